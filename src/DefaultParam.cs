@@ -1,5 +1,3 @@
-using ComLib;
-
 namespace NTDownload
 {
 	public class DefaultParam
@@ -8,9 +6,9 @@ namespace NTDownload
 		/// Both folders sit under the current directory and are created only when an instance is
 		/// constructed.
 		/// </summary>
-		static public string strTmpDir = ComLib.GlobalParam.getCurrentDir() + "\\NTDownload";
+		static public string strTmpDir = module0.GlobalParam.getCurrentDir() + "\\NTDownload";
 		static public string strPointFileExtendName = ".point";  
-		static public string strUpgradeDir = ComLib.GlobalParam.getCurrentDir() + "\\~upgrade";
+		static public string strUpgradeDir = module0.GlobalParam.getCurrentDir() + "\\~upgrade";
 		public DefaultParam()
 		{
 			if(!System.IO.Directory.Exists(strTmpDir)) 

@@ -13,20 +13,7 @@ namespace NTDownload
     using System.Collections.Generic;
     using module0;
     using module0.log;
-	using module0.NewDownload;
-
-	//-------------------OnConnected-----------------------------------------
-	public delegate void OnConnected( Object Sender );
-	//-------------------OnRead-----------------------------------------
-	public delegate void OnRead( Object Sender, int BytesCount );
-	//-------------------OnReadFinished-----------------------------------------
-	public delegate void OnReadFinished( Object Sender );
-	//-------------------OnError-----------------------------------------
-	public delegate void OnError( Object Sender, string ErrorDesc );
-	//-------------------OnFinish-----------------------------------------
-	public delegate void OnFinish( bool bFinish );
-	//-------------------OnShowMsg-----------------------------------------
-	public delegate void OnShowMsg( string msg );
+	using NTDownloadS = ICSharpCode.SharpZipLib;
 
 	public class DlgDownLoad : DlgViewBase
 	{
@@ -443,7 +430,7 @@ namespace NTDownload
 				}
 				
 				
-				ArrayList xmlMessageFileList = module0.NewDownload.MyTmpDir.GetFileInfoFormXml(httpDS.strData); //xml中文件列表
+				ArrayList xmlMessageFileList = MyTmpDir.GetFileInfoFormXml(httpDS.strData); //xml中文件列表
 				ArrayList localFilelist = MyTmpDir.GetFileInfoFormDir(DefaultParam.strTmpDir); //本地文件列表
 				ArrayList aryNeedDownloadList = MyTmpDir.CompareFiles(xmlMessageFileList,localFilelist);  //下载列表
 				
@@ -470,7 +457,7 @@ namespace NTDownload
 				foreach(Object o in aryNeedDownloadList)
 				{
 					
-					module0.NewDownload.MyFileInfo myFileInfo = (module0.NewDownload.MyFileInfo)o;
+					MyFileInfo myFileInfo = (MyFileInfo)o;
 			
 					ListViewItem item = new ListViewItem();
 					item.Text = myFileInfo.GetFileName();
@@ -687,10 +674,10 @@ namespace NTDownload
 			
 			for (int i = 0; i<lvDownFile.Items.Count ; i++){
 				
-				if (((module0.NewDownload.MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
+				if (((MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
 				{
 					lvDownFile.Items[i].SubItems[1].Text = BytesCount.ToString();
-					lvDownFile.Items[i].SubItems[2].Text = ((module0.NewDownload.MyFileInfo)lvDownFile.Items[i].Tag).GetPercent();
+					lvDownFile.Items[i].SubItems[2].Text = ((MyFileInfo)lvDownFile.Items[i].Tag).GetPercent();
 					lvDownFile.Items[i].ImageIndex=1;
 				}
 			}
@@ -700,7 +687,7 @@ namespace NTDownload
 		{
 			for (int i = 0; i<lvDownFile.Items.Count ; i++){
 				
-				if (((module0.NewDownload.MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
+				if (((MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
 				{
 					lvDownFile.Items[i].SubItems[2].Text = "100%";
 					lvDownFile.Items[i].ImageIndex=2;
@@ -714,7 +701,7 @@ namespace NTDownload
 		{
 			for (int i = 0; i<lvDownFile.Items.Count ; i++){
 				
-				if (((module0.NewDownload.MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
+				if (((MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
 				{
 					lvDownFile.Items[i].SubItems[2].Text = "错误:"+ErrorDesc;
 					lvDownFile.Items[i].ImageIndex=3;
@@ -775,7 +762,7 @@ namespace NTDownload
             int iCount = 0;
             for (int i = 0; i < lvDownFile.Items.Count; i++)
             {
-                string selectedFile = ((module0.NewDownload.MyFileInfo)lvDownFile.Items[i].Tag).strFileName;
+                string selectedFile = ((MyFileInfo)lvDownFile.Items[i].Tag).strFileName;
                 if (System.IO.File.Exists(selectedFile))
                 {
                     iCount++;
@@ -1044,7 +1031,7 @@ namespace NTDownload
 		{
 			if(lvDownFile.SelectedItems.Count > 0)
 			{
-				lbDesc.Text = ((module0.NewDownload.MyFileInfo)lvDownFile.SelectedItems[0].Tag).ModuleVersion_desc;
+				lbDesc.Text = ((MyFileInfo)lvDownFile.SelectedItems[0].Tag).ModuleVersion_desc;
 			}
 
 		}
@@ -1081,7 +1068,7 @@ namespace NTDownload
 
 			for(int i = 0;i<aryNewDownloadList.Count;i++)
 			{
-				module0.NewDownload.MyFileInfo info = (module0.NewDownload.MyFileInfo)aryNewDownloadList[i];
+				MyFileInfo info = (MyFileInfo)aryNewDownloadList[i];
 				info.ReadPoint();
 				downlist.Add(info);
 			}
@@ -1123,7 +1110,7 @@ namespace NTDownload
 					dlg.Invoke(dlg.ShowMsg, new object[] {"与产品平台通讯时发生异常!"});
 					return null;
 				}
-				ArrayList xmlMessageFileList = module0.NewDownload.MyTmpDir.GetFileInfoFormXml(httpDS.strData,"DownloadResponse"); //xml中文件列表
+				ArrayList xmlMessageFileList = MyTmpDir.GetFileInfoFormXml(httpDS.strData,"DownloadResponse"); //xml中文件列表
 				
 				java.util.Vector vectLocal = getModuleList();
 				module0.ClsLicense license2 = new module0.ClsLicense();
@@ -1149,7 +1136,7 @@ namespace NTDownload
 							{
 								for(int j=0;j<xmlMessageFileList.Count;j++)
 								{
-									module0.NewDownload.MyFileInfo info = (module0.NewDownload.MyFileInfo)xmlMessageFileList[j];
+									MyFileInfo info = (MyFileInfo)xmlMessageFileList[j];
 									if(!info.ModuleVersion.Equals(""))
 									{
 										if(moduleLicene.strModuleID.Equals(info.ModuleID))

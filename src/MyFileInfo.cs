@@ -42,6 +42,14 @@ namespace NTDownload
 		/// </summary>
 		public String ModuleVersion_desc="";
 		/// <summary>
+		///模块编号
+		/// </summary>
+		public String ModuleID="";
+		/// <summary>
+		///模块版本
+		/// </summary>
+		public String ModuleVersion="";
+		/// <summary>
 		/// 是否下载错误
 		/// </summary>
 		public bool isError=false;

@@ -22,7 +22,15 @@ namespace NTDownload
 		/// <returns></returns>
 		public static ArrayList GetFileInfoFormXml(String strXml)
 		{
+			return GetFileInfoFormXml(strXml, "UpgradeResponse");
+		}
+		/// <summary>
+		/// 取文件或地址，strType为应答报文类型
+		/// </summary>
+		public static ArrayList GetFileInfoFormXml(String strXml, String strType)
+		{
 			ArrayList ar=new ArrayList();
+			string id="";
 			string version="";
 			string url="";
 			string desc = "";
@@ -32,7 +40,7 @@ namespace NTDownload
 			dom.XmlResolver = null;
 			dom.LoadXml(strXml);
 			XmlNode root = dom.SelectSingleNode("iDeclMsg");
-			if (((XmlNode)root.Attributes["type"]).Value.Equals("UpgradeResponse") 
+			if (((XmlNode)root.Attributes["type"]).Value.Equals(strType) 
 				&& ((XmlNode)root.Attributes["version"]).Value.Equals("1.0"))
 			{
 				foreach (XmlNode node in root.ChildNodes)
@@ -41,6 +49,8 @@ namespace NTDownload
 					{
 						foreach (XmlNode cchnode in chnode.ChildNodes)
 						{
+							if (cchnode.Name.Equals("ModuleID"))
+								id=cchnode.InnerText;
 							if (cchnode.Name.Equals("ModuleVersion"))
 								version=cchnode.InnerText;
 							if (cchnode.Name.Equals("Url"))
@@ -62,6 +72,8 @@ namespace NTDownload
                             mfi.DownloadUrl = url;//下载路径
                             mfi.strHash = hash;//文件哈希值
                             mfi.ModuleVersion_desc = desc;//文件模块版本整体描述
+                            mfi.ModuleID = id;
+                            mfi.ModuleVersion = version;
                             ar.Add(mfi);
                             url=""; 
                         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Collections.Generic;
 using module0.log;
-using module0.NewDownload;
 
 namespace NTDownload
 {

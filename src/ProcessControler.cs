@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Threading;
 using System.IO;
-using ComLib;
 
 
 namespace NTDownload
@@ -23,7 +22,7 @@ namespace NTDownload
 			DownLoadList=(ArrayList)list.Clone();
 			// Totals are taken from the copy once; later changes to the caller's list are not seen
 			// here.
-			foreach(NewDownload.MyFileInfo info in DownLoadList)
+			foreach(MyFileInfo info in DownLoadList)
 			{
 				ltotalSize += info.Length;
 				lDownloadSize += info.Point;
@@ -59,10 +58,10 @@ namespace NTDownload
 						Monitor.Wait(this);
 					}
 					//在列表中扫描一个可用任务来
-					NewDownload.MyFileInfo info=null;
+					MyFileInfo info=null;
 					for(index=0;index<DownLoadList.Count;index++)
 					{
-						info=(NewDownload.MyFileInfo)DownLoadList[index];
+						info=(MyFileInfo)DownLoadList[index];
                         // Any failed file marks the whole run as failed when it is reported
                         // finished.
                         if (info.isError) iceFind = true;
@@ -111,7 +110,7 @@ namespace NTDownload
 			}
 		}
 		//下载完成了，调用此函数
-		public void DownloadFinished(NewDownload.MyFileInfo info)
+		public void DownloadFinished(MyFileInfo info)
 		{
 			
 			lock(this)
