@@ -826,8 +826,8 @@ namespace NTDownload
                             e.ToString();
                         }
 
-                        System.IO.DirectoryInfo dir2 = new System.IO.DirectoryInfo(AllUsersDesktop);
-                        System.IO.FileInfo[] AllUsercsLnk = dir2.Exists ? dir2.GetFiles("*.lnk") : new System.IO.FileInfo[0];
+                        System.IO.DirectoryInfo dir2 = AllUsersDesktop.Equals("") ? null : new System.IO.DirectoryInfo(AllUsersDesktop);
+                        System.IO.FileInfo[] AllUsercsLnk = dir2 != null && dir2.Exists ? dir2.GetFiles("*.lnk") : new System.IO.FileInfo[0];
                         for (int j = 0; j < AllUsercsLnk.Length; j++)
                         {
                             System.IO.FileInfo fi = AllUsercsLnk[j];
@@ -921,7 +921,7 @@ namespace NTDownload
 				try
 				{
 					NTDownloadS.Zip.ZipEntry theEntry;
-					string strBaseFull = System.IO.Path.GetFullPath(strPath).TrimEnd('\\') + "\\";
+					string strBaseFull = System.IO.Path.GetFullPath(strPath).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 					while ((theEntry = s.GetNextEntry()) != null) 
 					{
 						string strDirectoryName = System.IO.Path.GetDirectoryName(strZipFile);

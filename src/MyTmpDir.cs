@@ -96,7 +96,7 @@ namespace NTDownload
 			String[] allFiles=Directory.GetFiles(strTmpDir,@"*.zip");
 			foreach (string filename in allFiles)
 			{
-				MyFileInfo mfi=new MyFileInfo(filename);
+				MyFileInfo mfi=new MyFileInfo(strTmpDir + @"\" + Path.GetFileName(filename));
 				mfi.ReadPoint();//读文件记录点
 				ar.Add(mfi);
 			}

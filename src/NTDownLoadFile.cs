@@ -83,9 +83,9 @@ namespace NTDownload
             {
                 WebResponse wr = myReq.GetResponse();
                 Stream stm = wr.GetResponseStream();
-                // For a ranged reply this is the length of the remaining part, not the whole file;
-                // it is -1 when the server gives no length.
-                FileInfo.Length = wr.ContentLength; // 总尺寸
+                // A ranged reply holds only the part after Point, so the whole size is its length
+                // plus Point; ContentLength is -1 when the server gives no length.
+                FileInfo.Length = wr.ContentLength + FileInfo.Point; // 总尺寸
                 Viewer.Invoke(Viewer.Connected, info);
                 byte[] bytes = new byte[2048];
                 info.iReadSize = stm.Read(bytes, 0, 2048);
