@@ -61,7 +61,7 @@ namespace NTDownload
 								hash = cchnode.InnerText;
 						}
                         // A child group with no Url adds no entry; url is reset after each add so
-                        // a later group without its own Url is not added again. Version,
+                        // a later group without its own Url is not added again. ID, version,
                         // description and hash are not reset and can carry over to the next group.
                         if (!url.Equals(""))
                         {
