@@ -24,11 +24,13 @@ namespace module0
 			HttpDataStruct httpDS = new HttpDataStruct();
 			try
 			{
-				WebClient client = new WebClient();
-				client.Encoding = Encoding.UTF8;
-				client.Headers[HttpRequestHeader.ContentType] = "text/xml";
-				if (proxy != null) client.Proxy = proxy;
-				httpDS.strData = client.UploadString(strUrl, strData);
+				using (WebClient client = new WebClient())
+				{
+					client.Encoding = Encoding.UTF8;
+					client.Headers[HttpRequestHeader.ContentType] = "text/xml";
+					if (proxy != null) client.Proxy = proxy;
+					httpDS.strData = client.UploadString(strUrl, strData);
+				}
 			}
 			catch (Exception e)
 			{
