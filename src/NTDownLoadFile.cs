@@ -79,10 +79,15 @@ namespace NTDownload
             // just the bytes after the saved point.
             if (FileInfo.fileMode.Equals(FileMode.OpenOrCreate))
                 myReq.AddRange((int)FileInfo.Point);
+            WebResponse wr = null;
             try
             {
-                WebResponse wr = myReq.GetResponse();
+                wr = myReq.GetResponse();
                 Stream stm = wr.GetResponseStream();
+                // A server that ignores the range sends the whole file, which is then written
+                // from the start.
+                if (((HttpWebResponse)wr).StatusCode != HttpStatusCode.PartialContent)
+                    FileInfo.Point = 0;
                 // A ranged reply holds only the part after Point, so the whole size is its length
                 // plus Point; ContentLength is -1 when the server gives no length.
                 FileInfo.Length = wr.ContentLength + FileInfo.Point; // 总尺寸
@@ -99,6 +104,9 @@ namespace NTDownload
                     info.iReadSize = stm.Read(bytes, 0, 2048);
 
                 }
+                // With no length given, the file is all that was read.
+                if (wr.ContentLength < 0)
+                    FileInfo.Length = FileInfo.Point;
 
                 Viewer.Invoke(Viewer.ReadFinished, info);
                 stm.Close();
@@ -118,9 +126,12 @@ namespace NTDownload
             finally
             {
                 // Runs on success and on failure, so the controller always hears that this file
-                // ended. CloseFile may already have run in the catch, so it is called twice then.
-                controler.DownloadFinished(FileInfo);
+                // ended, after the file is closed so it can be unpacked then. CloseFile may
+                // already have run in the catch, so it is called twice then.
                 FileInfo.CloseFile();
+                controler.DownloadFinished(FileInfo);
+                if (wr != null)
+                    wr.Close();
             }
 		}
 	}

@@ -122,6 +122,8 @@ namespace NTDownload
 				// the waiting loop wakes.
 				ProcessesCount--;
 				info.isDownloading=false;
+				// A file read to its end leaves the scan, so one of zero length is not taken again.
+				if(!info.isError && info.Point == info.Length) DownLoadList.Remove(info);
 				Monitor.PulseAll(this);   //发信号给锁
 			}
 		}
