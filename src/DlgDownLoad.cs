@@ -67,7 +67,7 @@ namespace NTDownload
             Random rRandom = new Random();
 			m_Log = module0.cscommon.LogWrite.CreateInstance();
 			m_Log.DestClass = System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name;
-			int intInterval = rRandom.Next(5000);
+			int intInterval = rRandom.Next(1, 5000);
 			intInterval = intInterval * 2000;
 			m_Log.Info("自动升级：随机获取升级时间为：  " + intInterval + "  毫秒！！...................");
             timer1.Interval = intInterval;
@@ -373,7 +373,7 @@ namespace NTDownload
 							FileStream fs = System.IO.File.Create(DefaultParam.strTmpDir + @"\errtemp.xml");
 							fs.Close();
 							this.bIsClose = true;
-							this.Close();
+							dlg.Invoke(new MethodInvoker(this.Close));
 						}
 						else
 						{
@@ -395,7 +395,7 @@ namespace NTDownload
 				else
 				{
 					httpDS = new module0.HttpDataStruct();
-                    httpDS.strData = strPostUrl;
+                    httpDS.strData = strPostData;
                     httpDS.nResult = 0;
 				}
                         
@@ -466,7 +466,7 @@ namespace NTDownload
 					if(item.SubItems[2].Text.Equals("100%")) item.ImageIndex=2;
 					if(item.SubItems[2].Text.Equals("0%")) item.ImageIndex=0;
 					item.Tag = o;
-					lvDownFile.Items.Add(item);
+					dlg.Invoke(new MethodInvoker(delegate { lvDownFile.Items.Add(item); }));
 				}
 					
 				dlg.Invoke(dlg.ShowMsg, new object[] {"准备下载..."});
@@ -477,8 +477,7 @@ namespace NTDownload
 				p.viewr = this;
 				this.TotalSize = p.ltotalSize;
 				this.ReadSize = p.lDownloadSize;
-				pgsBar.Maximum = aryNeedDownloadList.Count;
-				pgsBar.Value = 0;
+				dlg.Invoke(new MethodInvoker(delegate { pgsBar.Maximum = aryNeedDownloadList.Count; pgsBar.Value = 0; }));
 				int timeout =1;
 				IAsyncResult ar =d.BeginInvoke(timeout ,null,null);
 			}	
@@ -497,7 +496,7 @@ namespace NTDownload
 			string strDirTemp = module0.GlobalParam.getCurrentDir() + @"\";
 			java.io.File fileTemp = new java.io.File(strDirTemp);
 			string[] strarrDir = fileTemp.list();
-			if(strarrDir == null) return vectMyLicene;
+			if(strarrDir == null) return vectModule;
 
 			for(int i=0;i<strarrDir.Length;i++)
 			{
@@ -676,7 +675,7 @@ namespace NTDownload
 				
 				if (((MyFileInfo)lvDownFile.Items[i].Tag).strFileName.Equals(((DownLoadInfo) Sender).strFileName))
 				{
-					lvDownFile.Items[i].SubItems[1].Text = BytesCount.ToString();
+					lvDownFile.Items[i].SubItems[1].Text = ((MyFileInfo)lvDownFile.Items[i].Tag).Length.ToString();
 					lvDownFile.Items[i].SubItems[2].Text = ((MyFileInfo)lvDownFile.Items[i].Tag).GetPercent();
 					lvDownFile.Items[i].ImageIndex=1;
 				}
@@ -750,7 +749,7 @@ namespace NTDownload
 			{
 				if(!bIsHide)
 				{
-					ShowDialog();
+					Show();
 				}
 			}
 			button1.Enabled = b;	//关闭按钮
@@ -865,7 +864,7 @@ namespace NTDownload
                     System.IO.File.Copy(DefaultParam.strTmpDir + @"\rsptemp.xml", DefaultParam.strUpgradeDir + @"\rspsucc.xml", true);
                     dlg.Invoke(dlg.ShowMsg, new object[] { "更新文件已经就绪，请重启动！" });
                     if (!bAutoDownload)
-                        base.Show();
+                        dlg.Invoke(new MethodInvoker(base.Show));
                     bIsUpdate = true;
                 }
                 else
@@ -918,6 +917,7 @@ namespace NTDownload
 					System.IO.Directory.CreateDirectory(strPath);
 				}
 
+				System.IO.FileStream streamWriter = null;
 				try
 				{
 					NTDownloadS.Zip.ZipEntry theEntry;
@@ -970,7 +970,7 @@ namespace NTDownload
 								
 						if (strFileName != String.Empty) 
 						{						
-							System.IO.FileStream streamWriter = 
+							streamWriter = 
 								System.IO.File.Create(strTemAr);
 
 							int size = 2048;
@@ -994,6 +994,7 @@ namespace NTDownload
 				catch(System.Exception ex)
 				{
 					module0.log.LogHandler.Instance().LogException(ex);
+					if(streamWriter != null) streamWriter.Close();
 					s.Close();
 					return false;
 				}
