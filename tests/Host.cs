@@ -28,11 +28,10 @@ namespace NTDownload.Tests
 		static Host()
 		{
 			Directory.CreateDirectory(Packages);
+			// The dialog's controls may change on its UI thread alone.
+			Control.CheckForIllegalCrossThreadCalls = true;
 			Directory.SetCurrentDirectory(Dir);
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			int port = FreePort();
 			Url = "http://127.0.0.1:" + port + "/";
 			File.WriteAllText("module0.ini", "[Upgrade]\nUprUrl=" + Url + "upgrade\nNewUprUrl=" + Url + "download\nSoftwareNo=1\n[MODULE0]\nNewDownload=1\n");
 			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
@@ -69,18 +68,48 @@ namespace NTDownload.Tests
 			return path;
 		}
 
-		/// <summary>What the client's check-in gets back from the server: request and answer.</summary>
-		public static string[] CheckIn(string corpCode)
+		/// <summary>What the client's check-in gets back from the server.</summary>
+		public static string CheckIn(string corpCode)
 		{
 			string request = "<iDeclMsg version=\"1.0\" type=\"UpgradeRequest\"><CorpCode>" + corpCode + "</CorpCode></iDeclMsg>";
-			return new string[] { request, module0.HttpConnection.postData(Url + "upgrade", request, null).strData };
+			return module0.HttpConnection.postData(Url + "upgrade", request, null).strData;
 		}
 
-		public static DlgDownLoad Handed(DlgDownLoad dlg, string[] checkIn)
+		public static DlgDownLoad Handed(DlgDownLoad dlg, string answer)
 		{
-			dlg.strDeclCheckPostData = checkIn[0];
-			dlg.strDeclCheckUrl = checkIn[1];
+			dlg.strDeclCheckUrl = Url + "upgrade";
+			dlg.strDeclCheckPostData = answer;
 			return dlg;
+		}
+
+		/// <summary>Starts a server that ignores Range and sends each package whole; gives its URL.</summary>
+		public static string Whole()
+		{
+			string url = "http://127.0.0.1:" + FreePort() + "/";
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add(url);
+			listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					HttpListenerContext ctx = listener.GetContext();
+					byte[] data = File.ReadAllBytes(Path.Combine(Packages, Path.GetFileName(ctx.Request.Url.AbsolutePath)));
+					ctx.Response.ContentLength64 = data.Length;
+					ctx.Response.OutputStream.Write(data, 0, data.Length);
+					ctx.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+			return url;
+		}
+
+		static int FreePort()
+		{
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			return port;
 		}
 
 		public static string Downloaded(string name)

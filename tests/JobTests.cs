@@ -22,7 +22,7 @@ namespace NTDownload.Tests
 		{
 			Host.Package("MODULE001_1.1.zip", "a.txt", "one");
 			Host.Package("MODULE002_2.0.zip", "iDecl2010/b.txt", "two");
-			string[] checkIn = Host.CheckIn("C001");
+			string checkIn = Host.CheckIn("C001");
 
 			Host.Run(() => Host.Handed(new DlgDownLoad(true), checkIn), Host.Ready);
 
@@ -42,16 +42,16 @@ namespace NTDownload.Tests
 		}
 
 		[Fact]
-		public void ErrorAnswerAndMissingPackageEndTheUpgrade()
+		public void ErrorAnswerAndMissingOrEmptyPackageEndTheUpgrade()
 		{
-			string[] refused = Host.CheckIn("");
+			string refused = Host.CheckIn("");
 			XmlDocument answer = new XmlDocument();
-			answer.LoadXml(refused[1]);
+			answer.LoadXml(refused);
 			string desc = answer.SelectSingleNode("iDeclMsg/ErrorDesc").InnerText;
 			Host.Run(() => Host.Handed(new DlgDownLoad(true), refused), desc);
 
 			Host.Package("MODULE003_1.0.zip", "c.txt", "gone");
-			string[] checkIn = Host.CheckIn("C001");
+			string checkIn = Host.CheckIn("C001");
 			File.Delete(Path.Combine(Host.Packages, "MODULE003_1.0.zip"));
 			List<string> progress = new List<string>();
 			Host.Run(() => Host.Handed(new DlgDownLoad(true), checkIn), "下载过程中出现了错误，请重新执行系统升级程序！", progress);
@@ -59,6 +59,10 @@ namespace NTDownload.Tests
 			Assert.StartsWith("错误:", progress[0]);
 			Assert.False(File.Exists(Host.Downloaded("MODULE003_1.0.zip")));
 			Assert.False(File.Exists(Host.Downloaded("MODULE003_1.0.zip") + ".point"));
+
+			File.WriteAllBytes(Path.Combine(Host.Packages, "MODULE011_1.0.zip"), new byte[0]);
+			string empty = Host.CheckIn("C001");
+			Host.Run(() => Host.Handed(new DlgDownLoad(true), empty), "解压缩过程中出现错误，请重新执行系统升级程序！");
 		}
 
 		[Fact]
@@ -66,14 +70,18 @@ namespace NTDownload.Tests
 		{
 			string resumed = Host.Package("MODULE004_1.0.zip", "d.txt", new string('d', 5000));
 			string stale = Host.Package("MODULE005_1.0.zip", "e.txt", "fresh");
-			string[] checkIn = Host.CheckIn("C001");
-			ArrayList listed = MyTmpDir.GetFileInfoFormXml(checkIn[1]);
-			byte[] whole = File.ReadAllBytes(resumed);
-			MyFileInfo half = new MyFileInfo(Host.Downloaded("MODULE004_1.0.zip"));
-			half.strHash = ((MyFileInfo)listed[0]).strHash;
-			half.Length = whole.Length;
-			half.Write(whole, 0, whole.Length / 2);
-			half.CloseFile();
+			string sentWhole = Host.Package("MODULE010_1.0.zip", "h.txt", new string('h', 5000));
+			string checkIn = Host.CheckIn("C001").Replace(Host.Url + "MODULE010", Host.Whole() + "MODULE010");
+			ArrayList listed = MyTmpDir.GetFileInfoFormXml(checkIn);
+			foreach (string package in new string[] { resumed, sentWhole })
+			{
+				byte[] whole = File.ReadAllBytes(package);
+				MyFileInfo half = new MyFileInfo(Host.Downloaded(Path.GetFileName(package)));
+				foreach (MyFileInfo file in listed) if (file.strFileName == half.strFileName) half.strHash = file.strHash;
+				half.Length = whole.Length;
+				half.Write(whole, 0, whole.Length / 2);
+				half.CloseFile();
+			}
 			MyFileInfo old = new MyFileInfo(Host.Downloaded("MODULE005_1.0.zip"));
 			old.strHash = "0123";
 			old.Length = 3;
@@ -82,9 +90,11 @@ namespace NTDownload.Tests
 
 			Host.Run(() => Host.Handed(new DlgDownLoad(true), checkIn), Host.Ready);
 
-			Assert.Equal(whole, File.ReadAllBytes(Host.Downloaded("MODULE004_1.0.zip")));
+			Assert.Equal(File.ReadAllBytes(resumed), File.ReadAllBytes(Host.Downloaded("MODULE004_1.0.zip")));
+			Assert.Equal(File.ReadAllBytes(sentWhole), File.ReadAllBytes(Host.Downloaded("MODULE010_1.0.zip")));
 			Assert.Equal(File.ReadAllBytes(stale), File.ReadAllBytes(Host.Downloaded("MODULE005_1.0.zip")));
 			Assert.Equal(5000, File.ReadAllText(DefaultParam.strUpgradeDir + @"\d.txt").Length);
+			Assert.Equal(5000, File.ReadAllText(DefaultParam.strUpgradeDir + @"\h.txt").Length);
 			Assert.Equal("fresh", File.ReadAllText(DefaultParam.strUpgradeDir + @"\e.txt"));
 		}
 
@@ -94,7 +104,7 @@ namespace NTDownload.Tests
 			Host.Package("MODULE006_3.0.zip", "QportUpdate.exe", "updater");
 			string shortcut = Path.Combine(Host.Desktop, "client.lnk");
 			File.WriteAllText(shortcut, Application.StartupPath.ToUpper() + @"\IDECL.EXE");
-			string[] checkIn = Host.CheckIn("C001");
+			string checkIn = Host.CheckIn("C001");
 
 			Host.Run(() => Host.Handed(new DlgDownLoad(true), checkIn), Host.Ready);
 
@@ -115,7 +125,7 @@ namespace NTDownload.Tests
 			Assert.Equal(new string[] { "与产品平台通讯时发生异常!" }, messages);
 
 			Host.Package("MODULE007_1.0.zip", "f.txt", "listed");
-			string[] checkIn = Host.CheckIn("C001");
+			string checkIn = Host.CheckIn("C001");
 			Host.Package("MODULE008_1.0.zip", "g.txt", "new");
 			MyFileInfo added = new MyFileInfo(Host.Downloaded("MODULE008_1.0.zip"));
 			added.DownloadUrl = Host.Url + "MODULE008_1.0.zip";
