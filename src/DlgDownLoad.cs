@@ -13,7 +13,7 @@ namespace NTDownload
     using System.Collections.Generic;
     using module0;
     using module0.log;
-	using NTDownloadS = ICSharpCode.SharpZipLib;
+	using ICSharpCode.SharpZipLib.Zip;
 
 	public class DlgDownLoad : DlgViewBase
 	{
@@ -898,13 +898,13 @@ namespace NTDownload
 		{
 			bool bRet = false;
 			
-            NTDownloadS.Zip.ZipInputStream s;
+            ZipInputStream s;
             string strScan = strZipFile;
 			try 
 			{
 				try
 				{					
-					s = new NTDownloadS.Zip.ZipInputStream(System.IO.File.OpenRead(strScan));
+					s = new ZipInputStream(System.IO.File.OpenRead(strScan));
 				}
 				catch(System.Exception ex)
 				{
@@ -920,7 +920,7 @@ namespace NTDownload
 				System.IO.FileStream streamWriter = null;
 				try
 				{
-					NTDownloadS.Zip.ZipEntry theEntry;
+					ZipEntry theEntry;
 					string strBaseFull = System.IO.Path.GetFullPath(strPath).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 					while ((theEntry = s.GetNextEntry()) != null) 
 					{
