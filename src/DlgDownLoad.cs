@@ -826,10 +826,10 @@ namespace NTDownload
                         }
 
                         System.IO.DirectoryInfo dir2 = AllUsersDesktop.Equals("") ? null : new System.IO.DirectoryInfo(AllUsersDesktop);
-                        System.IO.FileInfo[] AllUsercsLnk = dir2 != null && dir2.Exists ? dir2.GetFiles("*.lnk") : new System.IO.FileInfo[0];
-                        for (int j = 0; j < AllUsercsLnk.Length; j++)
+                        System.IO.FileInfo[] AllUsersLnk = dir2 != null && dir2.Exists ? dir2.GetFiles("*.lnk") : new System.IO.FileInfo[0];
+                        for (int j = 0; j < AllUsersLnk.Length; j++)
                         {
-                            System.IO.FileInfo fi = AllUsercsLnk[j];
+                            System.IO.FileInfo fi = AllUsersLnk[j];
                             try
                             {
                                 IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();

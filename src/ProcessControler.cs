@@ -48,7 +48,7 @@ namespace NTDownload
 			{
 				//创建进程开始下载，并监控下载进度
 				bool taskFind=false;   //是否找到新任务
-                bool iceFind = false;  //是否有错误任务
+                bool errorFind = false;  //是否有错误任务
 				int index=0;
 				while(true)  //循环检测列表结构
 				{
@@ -64,7 +64,7 @@ namespace NTDownload
 						info=(MyFileInfo)DownLoadList[index];
                         // Any failed file marks the whole run as failed when it is reported
                         // finished.
-                        if (info.isError) iceFind = true;
+                        if (info.isError) errorFind = true;
 						if(!info.isDownloading && !info.isError)
 						{
 							// A zero length counts as unknown and is always taken; otherwise the
@@ -98,7 +98,7 @@ namespace NTDownload
 					{
 						// Reports done only when no task remains and no download is running; the
 						// argument is true only if nothing failed.
-						viewr.Invoke(viewr.Finish,!iceFind);  //要求通知上位机
+						viewr.Invoke(viewr.Finish,!errorFind);  //要求通知上位机
 						return;
 					}
 					else  //等等--再看看
