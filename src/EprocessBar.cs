@@ -102,13 +102,6 @@ namespace NTDownload
 				long S = lTime -  60*M - H*3600;
 				LB_Leave_Time.Text = "剩余" + H.ToString() + "小时" + M.ToString()+ "分" + S.ToString() + "秒";
 			}
-			if(lTime >= 3600)
-			{
-				long H = lTime / 3600;
-				long M = (lTime - H*3600) / 60;
-				long S = lTime -  60*M - H*3600;
-				LB_Leave_Time.Text = "剩余" + H.ToString() + "小时" + M.ToString()+ "分" + S.ToString() + "秒";
-			}
 			if(lTime >= 3600*24)
 			{
 				long J = lTime / (3600*24);

@@ -93,7 +93,7 @@ namespace NTDownload
                 fs = new FileStream(strFileName, fileMode);
                 // The stream starts at offset zero, so seeking from Current lands at Point; for
                 // FileMode.Create the file is empty and Point is 0.
-                fs.Seek((long)Point, SeekOrigin.Current);
+                fs.Seek(Point, SeekOrigin.Current);
                 // Later reopens must keep the bytes already written, so Create is never reused
                 // after the first open.
                 fileMode = FileMode.OpenOrCreate;

@@ -40,8 +40,8 @@ namespace NTDownload
 			dom.XmlResolver = null;
 			dom.LoadXml(strXml);
 			XmlNode root = dom.SelectSingleNode("iDeclMsg");
-			if (((XmlNode)root.Attributes["type"]).Value.Equals(strType) 
-				&& ((XmlNode)root.Attributes["version"]).Value.Equals("1.0"))
+			if (root.Attributes["type"].Value.Equals(strType) 
+				&& root.Attributes["version"].Value.Equals("1.0"))
 			{
 				foreach (XmlNode node in root.ChildNodes)
 				{
@@ -146,7 +146,6 @@ namespace NTDownload
 			}
 
 			//赋长度
-			idx=0;
 			idx=0;
 			while (idx<urlList.Count)
 			{
