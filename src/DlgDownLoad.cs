@@ -363,8 +363,7 @@ namespace NTDownload
 				if (strDeclCheckUrl == "")
 				{
 					
-					httpDS = new module0.HttpDataStruct();
-					httpDS = module0.HttpConnection.postData(strPostUrl.ToString(), strPostData.ToString(), null);
+					httpDS = module0.HttpConnection.postData(strPostUrl, strPostData, null);
 					if (httpDS.nResult != 0)
 					{
 						dlg.Invoke(dlg.ShowMsg, new object[] {"访问升级服务器失败!请检查网络是否正常，稍后重试!"});
@@ -401,11 +400,11 @@ namespace NTDownload
                         
 				
 				dlg.Invoke(dlg.ShowMsg, new object[] {"正在分析服务器回应..."});
-				DefaultParam dParam = new DefaultParam();
+				new DefaultParam();
 			
 				
                 XmlDocument xmlMessage = new XmlDocument();
-				if ((httpDS.strData != null) && (httpDS.strData.ToString() != ""))
+				if ((httpDS.strData != null) && (httpDS.strData != ""))
 				{
 					xmlMessage.LoadXml(httpDS.strData);
 				}
@@ -478,8 +477,7 @@ namespace NTDownload
 				this.TotalSize = p.ltotalSize;
 				this.ReadSize = p.lDownloadSize;
 				dlg.Invoke(new MethodInvoker(delegate { pgsBar.Maximum = aryNeedDownloadList.Count; pgsBar.Value = 0; }));
-				int timeout =1;
-				IAsyncResult ar =d.BeginInvoke(timeout ,null,null);
+				d.BeginInvoke(1,null,null);
 			}	
 				
 		}
@@ -510,7 +508,6 @@ namespace NTDownload
 				moduleLS.ModuleDir = strDirName;
 				string strFName = strDirTemp + moduleLS.ModuleDir + @"\MainFrame.ini";
 				string strVName = strDirTemp + moduleLS.ModuleDir + @"\Version.ini";
-				string strLogName = strDirTemp + moduleLS.ModuleDir + @"\MainFrame.gif";
 				if(!new java.io.File(strVName).exists()) continue;
 				moduleLS.ModuleID = moduleLS.ModuleDir;
 				Kernel32.GetPrivateProfileString("ModuleInfo", "ModuleName","",sbTmp,255,strFName);
@@ -526,20 +523,7 @@ namespace NTDownload
 					continue;
 				}
                 moduleLS.FrameStartup = false;
-				//如果向量为空则加入
-				if(vectModule.isEmpty()) 
-				{
-					vectModule.addElement(moduleLS);
-				}
-				else 
-				{
-					string mIDLS = moduleLS.ModuleID.Substring(6);
-					if(mIDLS.Length<4)
-					{
-						mIDLS += new string('0',4-mIDLS.Length);
-					}
-					vectModule.addElement(moduleLS);
-				}
+				vectModule.addElement(moduleLS);
 			}
 			return vectModule;
 
@@ -567,8 +551,7 @@ namespace NTDownload
 				moduleLS2.ModuleVersion = moduleLS.ModuleVersion;
 				vectModuList.addElement(moduleLS2);
 			}
-			String strData = getUpgradeData(vectModuList,strType);
-			return strData;
+			return getUpgradeData(vectModuList,strType);
 		}
 		public static string MakePostData() 
 		{
@@ -899,12 +882,11 @@ namespace NTDownload
 			bool bRet = false;
 			
             ZipInputStream s;
-            string strScan = strZipFile;
 			try 
 			{
 				try
 				{					
-					s = new ZipInputStream(System.IO.File.OpenRead(strScan));
+					s = new ZipInputStream(System.IO.File.OpenRead(strZipFile));
 				}
 				catch(System.Exception ex)
 				{
@@ -924,7 +906,6 @@ namespace NTDownload
 					string strBaseFull = System.IO.Path.GetFullPath(strPath).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 					while ((theEntry = s.GetNextEntry()) != null) 
 					{
-						string strDirectoryName = System.IO.Path.GetDirectoryName(strZipFile);
 						string strFileName = System.IO.Path.GetFileName(theEntry.Name);
 
 						string strTemAr;
@@ -1081,14 +1062,12 @@ namespace NTDownload
 		{
 			try
 			{
-				string strPostData = "";
 				this.strPostUrl = module0.GlobalParam.strNewUprUrl;
-				strPostData = MakePostData("DownloadRequest");
+				string strPostData = MakePostData("DownloadRequest");
 				module0.HttpDataStruct httpDS = null;
 				if(!this.strPostUrl.Equals(""))
 				{
-					httpDS = new module0.HttpDataStruct();
-					httpDS = module0.HttpConnection.postData(strPostUrl.ToString(), strPostData.ToString(), null);
+					httpDS = module0.HttpConnection.postData(strPostUrl, strPostData, null);
 					if (httpDS.nResult != 0)
 					{
 						dlg.Invoke(dlg.ShowMsg, new object[] {"与产品平台通讯时出错,请检查网络状况!"});					

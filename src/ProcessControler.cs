@@ -88,10 +88,9 @@ namespace NTDownload
 						NTDownLoadFile file=new NTDownLoadFile(this,info,viewr);
 						//创建线程
 						StartSyncSqrDelegate syncSqrDelegate = new StartSyncSqrDelegate(file.Start);
-						int iTemp = 1;
 						// Runs the file on a thread-pool worker; the lock is held here and only
 						// released while waiting.
-						IAsyncResult asyncResult = syncSqrDelegate.BeginInvoke(iTemp,null,null);
+						syncSqrDelegate.BeginInvoke(1,null,null);
 					}
 					else//检查是否没有任务并且下载线程也没有启动？？
 						if(ProcessesCount == 0)
