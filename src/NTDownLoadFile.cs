@@ -93,7 +93,7 @@ namespace NTDownload
                 FileInfo.Length = wr.ContentLength + FileInfo.Point; // 总尺寸
                 Viewer.Invoke(Viewer.Connected, info);
                 byte[] bytes = new byte[2048];
-                info.iReadSize = stm.Read(bytes, 0, 2048);
+                info.iReadSize = stm.Read(bytes, 0, bytes.Length);
                 while (info.iReadSize > 0)
                 {
                     Viewer.Invoke(Viewer.ReadData, info, info.iReadSize);
@@ -101,7 +101,7 @@ namespace NTDownload
                     // buffer.
                     FileInfo.Write(bytes, 0, info.iReadSize);
 
-                    info.iReadSize = stm.Read(bytes, 0, 2048);
+                    info.iReadSize = stm.Read(bytes, 0, bytes.Length);
 
                 }
                 // With no length given, the file is all that was read.
